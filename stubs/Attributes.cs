@@ -14,11 +14,6 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode)
-        {
-            Mode = mode;
-        }
-
-        public TransactionMode Mode { get; private set; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }

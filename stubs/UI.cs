@@ -32,7 +32,7 @@ namespace Autodesk.Revit.UI
             Name = name;
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// Null for a name that is not one of the host's commands.
@@ -91,14 +91,12 @@ namespace Autodesk.Revit.UI
 
     public class UIApplication
     {
-        public UIApplication(ApplicationServices.Application application)
-        {
-            Application = application;
-        }
+        public UIApplication(ApplicationServices.Application application) { }
 
-        public ApplicationServices.Application Application { get; private set; }
-
+        // Raised by the host before it shows one of its own dialogs; no host dialog is shown here.
+#pragma warning disable CS0067
         public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
+#pragma warning restore CS0067
     }
 
     [Flags]
