@@ -233,17 +233,20 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementIterator GetElementIterator()
         {
-            return new FilteredElementIterator(mDocument.Elements.Where(e => mClass.IsInstanceOfType(e)).ToList());
+            return new FilteredElementIterator(mDocument.Elements.Where(e => mClass.IsInstanceOfType(e)));
         }
     }
 
-    public class FilteredElementIterator
+    /// <summary>
+    /// Steps through the items as they were when it was made.
+    /// </summary>
+    public class ItemIterator<T>
     {
-        private readonly IEnumerator<Element> mEnumerator;
+        private readonly IEnumerator<T> mEnumerator;
 
-        internal FilteredElementIterator(IEnumerable<Element> elements)
+        internal ItemIterator(IEnumerable<T> items)
         {
-            mEnumerator = elements.GetEnumerator();
+            mEnumerator = items.ToList().GetEnumerator();
         }
 
         public bool MoveNext()
@@ -251,10 +254,15 @@ namespace Autodesk.Revit.DB
             return mEnumerator.MoveNext();
         }
 
-        public Element Current
+        public T Current
         {
             get { return mEnumerator.Current; }
         }
+    }
+
+    public class FilteredElementIterator : ItemIterator<Element>
+    {
+        internal FilteredElementIterator(IEnumerable<Element> elements) : base(elements) { }
     }
 
     /// <summary>
@@ -279,7 +287,7 @@ namespace Autodesk.Revit.DB
 
         public ViewSetIterator ForwardIterator()
         {
-            return new ViewSetIterator(mViews.ToList());
+            return new ViewSetIterator(mViews);
         }
 
         public IEnumerator GetEnumerator()
@@ -288,24 +296,9 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ViewSetIterator
+    public class ViewSetIterator : ItemIterator<object>
     {
-        private readonly IEnumerator<View> mEnumerator;
-
-        internal ViewSetIterator(IEnumerable<View> views)
-        {
-            mEnumerator = views.GetEnumerator();
-        }
-
-        public bool MoveNext()
-        {
-            return mEnumerator.MoveNext();
-        }
-
-        public object Current
-        {
-            get { return mEnumerator.Current; }
-        }
+        internal ViewSetIterator(IEnumerable<View> views) : base(views) { }
     }
 
     public interface IViewSheetSet
