@@ -173,7 +173,8 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
       {
         var dialog = new TaskDialog(Resources.STR_Warning)
         {
-          MainInstruction = Resources.STR_ConfirmSelectedSetsWithNoIncludedView,
+          MainInstruction = string.Format(Resources.STR_ConfirmSelectedSetsWithNoIncludedView,
+            string.Join(", ", data.Where(d => d.Included && d.Count == 0).Select(d => d.ViewSheetSetName))),
           TitleAutoPrefix = false,
           CommonButtons = TaskDialogCommonButtons.Ok | TaskDialogCommonButtons.Cancel,
           DefaultButton = TaskDialogResult.Cancel

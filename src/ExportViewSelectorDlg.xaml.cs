@@ -1112,7 +1112,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
             if (selectedItem == null) return;
 
             TaskDialog warnningMessageBox = new TaskDialog(Properties.Resources.STR_DeleteSet);
-            warnningMessageBox.MainInstruction = Properties.Resources.STR_ConfirmDeleteSetMessage;
+            warnningMessageBox.MainInstruction = string.Format(Properties.Resources.STR_ConfirmDeleteSetMessage, selectedItem.ViewSheetSetName);
             warnningMessageBox.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.Cancel;
             warnningMessageBox.TitleAutoPrefix = false;
             TaskDialogResult tResult = warnningMessageBox.Show();

@@ -96,7 +96,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector.Dialog
                 {
                     // call warning dialog
                     TaskDialog duplicateNameDlg = new TaskDialog(Resources.STR_Warning);
-                    duplicateNameDlg.MainInstruction = Resources.STR_Warning_DuplicateName;
+                    duplicateNameDlg.MainInstruction = string.Format(Resources.STR_Warning_DuplicateName, mTextBoxName.Text);
                     duplicateNameDlg.TitleAutoPrefix = false;
                     duplicateNameDlg.Show();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using Autodesk.Revit.Addin.ExportViewSelector;
 using Autodesk.Revit.Addin.ExportViewSelector.Dialog;
@@ -52,13 +53,24 @@ namespace ExportViewSelector.Tests
         }
 
         [Theory]
-        [InlineData("  set a ")]
-        [InlineData("Set|B")]
-        public void DuplicateOrInvalidNameKeepsDialogOpen(string name)
+        [InlineData("  set a ", "A set whose name is '  set a ' already exist.")]
+        [InlineData("Set|B", "Invalid Characters in Name.")]
+        public void DuplicateOrInvalidNameKeepsDialogOpen(string name, string warning)
         {
-            var outcome = TypeAndConfirm(new NewNameDlg("Set A", ExistingNames, true), name);
-            Assert.True(outcome.StayedOpen);
-            Assert.Equal(DialogResult.Cancel, outcome.Result);
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                var outcome = TypeAndConfirm(new NewNameDlg("Set A", ExistingNames, true), name);
+                Assert.True(outcome.StayedOpen);
+                Assert.Equal(DialogResult.Cancel, outcome.Result);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains(warning, output.ToString());
         }
 
         [Fact]
