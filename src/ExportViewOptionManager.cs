@@ -44,7 +44,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
     /// </summary>
     public void Reset()
     {
-      ExportViewDataStorage = null;
+      mExportViewDataStorage = null;
       ActiveDocument = null;
     }
 

@@ -117,7 +117,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
             InitializeComponent();
             // The initial list must be built before Initialize, because Initialize fills the set
             // list view from it.
-            this.mInitialExportViewSetDataList = GetInitialExportViewSetDataList(doc, initalData.IncludedViewSheetSetIds);
+            this.mInitialExportViewSetDataList = GetInitialExportViewSetDataList(doc, initalData?.IncludedViewSheetSetIds ?? new int[] {});
             Initialize(doc, initalData);
         }
 

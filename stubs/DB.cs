@@ -49,6 +49,11 @@ namespace Autodesk.Revit.DB
 
         internal Transaction OpenTransaction { get; set; }
 
+        public bool IsModifiable
+        {
+            get { return OpenTransaction != null; }
+        }
+
         internal IEnumerable<Element> Elements
         {
             get { return mElements; }

@@ -304,10 +304,11 @@ namespace Autodesk.Revit.Addin.ExportViewSelector.ExportViewDataStorage
             {
                 // some methods in Revit (i.e. DataStorage::Create) require that a transaction
                 // is going on
-                TransactionStatus startStatus = trans.Start("Create DataStorage");
-                // If the transaction cannot start, for example because one is already open,
-                // nothing is created, and mDataStorage stays null, which makes callers return
-                // false or empty.
+                // Inside the caller's open transaction the element is created in that one.
+                bool ownTransaction = !doc.IsModifiable;
+                TransactionStatus startStatus = ownTransaction ? trans.Start("Create DataStorage") : TransactionStatus.Started;
+                // If the transaction cannot start, nothing is created, and mDataStorage stays
+                // null, which makes callers return false or empty.
                 if (TransactionStatus.Started == startStatus)
                 {
                     mDataStorage = CreateDataStorageElement();
@@ -321,7 +322,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector.ExportViewDataStorage
                         mDataStorage.SetEntity(viewEntity);
                     }
 
-                    TransactionStatus committed = trans.Commit();
+                    TransactionStatus committed = ownTransaction ? trans.Commit() : TransactionStatus.Committed;
                     if(committed != TransactionStatus.Committed)
                     {
                         Trace.WriteLine("transaction committed failed");

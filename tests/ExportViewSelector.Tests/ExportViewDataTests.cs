@@ -163,6 +163,13 @@ namespace ExportViewSelector.Tests
             Assert.False(storage.GetExportOption(b));
             Assert.False(storage.GetExportOption(c));
             Assert.Equal(new[] { a }, storage.GetExportViews(doc));
+
+            // The first write in a document may come inside the caller's transaction.
+            var other = new Document("Other", false);
+            var d = new View(other, "D", ViewType.FloorPlan);
+            var firstWrite = create(other);
+            InTransaction(other, () => Assert.True(firstWrite.SetExportOption(d, true)));
+            Assert.True(firstWrite.GetExportOption(d));
         }
     }
 }
