@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
         /// </summary>
         internal void CheckModifiable()
         {
-            if (OpenTransaction == null)
+            if (!IsModifiable)
                 throw new InvalidOperationException("The document cannot be modified outside a transaction.");
         }
     }
