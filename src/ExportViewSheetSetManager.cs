@@ -215,7 +215,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
             Entity schemaEntity = new Entity(ExportOptionSchemaLegacy);
             Field field = ExportOptionSchemaLegacy.GetField(ExportViewViewSheetSetIdFieldName);
             // The legacy field holds one id, so only the first is kept. An empty list stores -1.
-            schemaEntity.Set<int>(field, ids.Count>0 ? ids[0] : -1);
+            schemaEntity.Set<int>(field, ids.Count>0 ? ids[0] : InvalidIdValue);
 
             field = ExportOptionSchemaLegacy.GetField(ExportViewMajorVersionFieldName);
             schemaEntity.Set<int>(field, MajorVersion);
