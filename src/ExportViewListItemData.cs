@@ -18,11 +18,8 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
     public static Brush _defaultViewNameColor = Brushes.Blue;
     public static Brush _activeViewNameColor = Brushes.Black;
 
-    /// <summary>
-    /// OpenType weight 400 is normal and 800 is extra bold.
-    /// </summary>
-    public static FontWeight _defaultViewNameFontWeight = FontWeight.FromOpenTypeWeight(400);
-    public static FontWeight _activeViewNameFontWeight = FontWeight.FromOpenTypeWeight(800);
+    public static FontWeight _defaultViewNameFontWeight = FontWeights.Normal;
+    public static FontWeight _activeViewNameFontWeight = FontWeights.ExtraBold;
 
     public event PropertyChangedEventHandler PropertyChanged;
 
