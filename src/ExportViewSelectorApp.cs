@@ -83,7 +83,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
         {
           // Binds the sheet set manager to this document again before building the dialog data and
           // saving, with the same automatic dialog closing.
-          Autodesk.Revit.Addin.ExportViewSelector.ExportViewSheetSetManager.Instance.Initialize(doc);
+          ExportViewSheetSetManager.Instance.Initialize(doc);
         }
         finally
         {
@@ -401,15 +401,15 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
       var set1Ids = new HashSet<int>();
       foreach (var element in set1)
       {
-        if (element is View)
-          set1Ids.Add((element as View).Id.IntegerValue);
+        if (element is View view)
+          set1Ids.Add(view.Id.IntegerValue);
       }
 
       var set2Ids = new HashSet<int>();
       foreach (var element in set2)
       {
-        if (element is View)
-          set2Ids.Add((element as View).Id.IntegerValue);
+        if (element is View view)
+          set2Ids.Add(view.Id.IntegerValue);
       }
 
       // Equal when both hold the same view ids, in any order.
