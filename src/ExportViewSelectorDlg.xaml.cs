@@ -997,7 +997,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
             else
             {
                 //keywords is splitted by whitespace ' '
-                char[] splitter = new List<char>() { ' ' }.ToArray();
+                char[] splitter = new char[] { ' ' };
                 // Runs of spaces produce no empty keywords, so "a  b" gives two terms.
                 string[] allKeyWords = keywords.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
 
