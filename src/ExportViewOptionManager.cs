@@ -87,7 +87,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
       if (!IsInitialized)
         return false;
 
-      return ExportViewDataStorage.CanRetrieveOptions(ActiveDocument); ;
+      return ExportViewDataStorage.CanRetrieveOptions(ActiveDocument);
     }
 
     /// <summary>
