@@ -185,10 +185,10 @@ namespace Autodesk.Revit.Addin.ExportViewSelector.ExportViewDataStorage
                 return views;
             }
 
-            Autodesk.Revit.DB.FilteredElementCollector collector = new FilteredElementCollector(activeDocument);
+            FilteredElementCollector collector = new FilteredElementCollector(activeDocument);
             // All views are scanned, so map keys whose views have been deleted are ignored instead
             // of failing.
-            Autodesk.Revit.DB.FilteredElementIterator viewIt = collector.OfClass(typeof(View)).GetElementIterator();
+            FilteredElementIterator viewIt = collector.OfClass(typeof(View)).GetElementIterator();
             while (viewIt.MoveNext())
             {
                 View view = viewIt.Current as View;
