@@ -20,12 +20,10 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
         public static string ProduceIconUri(string iconName)
         {
             string resourceName = Assembly.GetExecutingAssembly().GetName().Name;
-            string resourcePackedPath =
-                "pack://application:,,,/"
+            return "pack://application:,,,/"
                 + resourceName
                 + ";component/Resources/Icons/"
                 + iconName;
-            return resourcePackedPath;
         }
 
         /// <summary>
@@ -35,11 +33,10 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
         {
             if (icon == null) { return null; }
             // An empty rect converts the whole icon at its own size.
-            ImageSource imageSource = Imaging.CreateBitmapSourceFromHIcon(
+            return Imaging.CreateBitmapSourceFromHIcon(
                               icon.Handle,
                               Int32Rect.Empty,
                               BitmapSizeOptions.FromEmptyOptions());
-            return imageSource;
         }
 
         public static List<ViewSheetSet> GetViewSheetSetList(Document doc)
